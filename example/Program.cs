@@ -1,0 +1,113 @@
+// The start: loads the scene as scene 0, then reads typed lines until the input ends, running frames
+// and printing the screen, read from the scene's objects since no renderer is rebuilt.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    private const float FrameSeconds = 1f / 60;
+    private const string Lines = "lines: left | right | up | down | space | enter | wait N";
+    private static readonly string[] SourceNames = { "ambient", "fire", "sfx", "songs", "drums", "whisper", "day music", "attack" };
+    private static float[] lastScales = new float[3];
+
+    public static void Main(string[] args)
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Scene.Settings = args;
+        SceneManager.builders.Add(Scene.Build);
+        SceneManager.LoadScene(0);
+        Engine.Frame(FrameSeconds);
+        Console.WriteLine(Lines);
+        for (string line; (line = Console.ReadLine()) != null;)
+        {
+            if (!Play(line))
+                Console.WriteLine(Lines);
+            Console.WriteLine(Screen());
+        }
+    }
+
+    /// <summary>Does what a typed line says, then runs its frames; false for a line it does not know.</summary>
+    public static bool Play(string line)
+    {
+        string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        switch (words.FirstOrDefault())
+        {
+            case "left": Scene.Navigate.action.Perform(new Vector2(-1f, 0f)); break;
+            case "right": Scene.Navigate.action.Perform(new Vector2(1f, 0f)); break;
+            case "up": Scene.Navigate.action.Perform(new Vector2(0f, 1f)); break;
+            case "down": Scene.Navigate.action.Perform(new Vector2(0f, -1f)); break;
+            case "space":
+                Input.Press(KeyCode.Space);
+                Scene.Boost.action.Perform(1f);
+                break;
+            case "enter":
+                if (Scene.EndingPanel.GetComponent<CanvasGroup>() is { interactable: true })
+                    Scene.Restart.onClick.Invoke();
+                break;
+            case "wait" when words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds):
+                Engine.Run(seconds);
+                return true;
+            default:
+                return false;
+        }
+        Engine.Frame(FrameSeconds);
+        return true;
+    }
+
+    private static string Screen()
+    {
+        var lines = new List<string> { $"sun {Scene.Sun.intensity:0.###}  fire {(Scene.Fire.enabled ? Scene.Fire.intensity : 0f):0.#}" };
+        if (Visible(Scene.TopPanel))
+            lines.Add($"bars: wood {Bar(0):0.000}  darkness {Bar(1):0.000}  villagers {Bar(2):0.000}");
+
+        // The selected panel is the raised one: the one rising now, else the highest above rest size.
+        float[] scales = Scene.JobPanels.Select(p => p.transform.localScale.x).ToArray();
+        int selected = Enumerable.Range(0, 3).FirstOrDefault(i => scales[i] > lastScales[i] + 1e-5f, -1);
+        if (selected < 0)
+            selected = Array.IndexOf(scales, scales.Max());
+        lastScales = scales;
+        string[] names = { "wood", "sacrifices", "recruiters" };
+        IEnumerable<string> counts = names.Select((name, i) =>
+        {
+            string count = $"{name} {Scene.Part<Text>(Scene.JobPanels[i], "Count").text}";
+            return i == selected && scales[i] > 1f ? $"[{count}]" : count;
+        });
+        if (Visible(Scene.TopPanel))
+            lines.Add(string.Join("  ", counts) + $"  employed {Scene.Employment.text}");
+
+        var panels = new List<string>();
+        if (Visible(Scene.DayPanel))
+            panels.Add("day: " + Scene.DayPanel.GetComponent<Image>().sprite?.name);
+        if (Visible(Scene.ProphetPanel))
+            panels.Add("prophet: " + Scene.Part<Text>(Scene.ProphetPanel, "Text").text);
+        if (Visible(Scene.DayTutorialPanel))
+            panels.Add("tutorial: " + Scene.Part<Text>(Scene.DayTutorialPanel, "Text").text);
+        if (Visible(Scene.SpaceTutorialPanel))
+            panels.Add("tutorial: " + Scene.Part<Text>(Scene.SpaceTutorialPanel, "Text").text);
+        if (Visible(Scene.EndingPanel))
+            panels.Add($"ending: {Scene.Part<Text>(Scene.EndingPanel, "Title").text} - {Scene.Part<Text>(Scene.EndingPanel, "Description").text}");
+        if (Visible(Scene.FadePanel))
+            panels.Add($"black {Scene.FadePanel.GetComponent<CanvasGroup>()?.alpha ?? 1f:0.00}");
+        if (panels.Count > 0)
+            lines.Add(string.Join("  |  ", panels));
+
+        Scene.Profile.TryGet(out Vignette vignette);
+        Scene.Profile.TryGet(out ChromaticAberration aberration);
+        Scene.Profile.TryGet(out DepthOfField depthOfField);
+        lines.Add($"camera fov {Scene.Camera.fieldOfView:0.00}  vignette {vignette.intensity.value:0.00}  aberration {aberration.intensity.value:0.000}"
+                  + $"  focal {depthOfField.focalLength.value:0.0}  attack visual {Scene.AttackVisual.localScale.x:0.00}");
+        AudioSource[] sources = Scene.Sound.GetComponents<AudioSource>();
+        lines.Add("audio " + string.Join("  ", sources.Select((s, i) => $"{SourceNames[i]} {s.volume:0.00}")));
+        return string.Join(Environment.NewLine, lines);
+    }
+
+    private static float Bar(int panel) => Scene.Part<Image>(Scene.JobPanels[panel], "Bar").fillAmount;
+
+    private static bool Visible(GameObject panel) => panel.activeSelf && (panel.GetComponent<CanvasGroup>()?.alpha ?? 1f) > 0f;
+}
