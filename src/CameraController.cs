@@ -118,6 +118,9 @@ public class CameraController : MonoBehaviour
             darknessSystem.OnAttackComplete += OnAttackComplete;
         }
 
+        if (campfire != null)
+            campfire.OnBoostPerformedEvent += OnBoostPerformed;
+
         // Запускаем плавное убирание размытия
         StartCoroutine(FadeOutBlur());
         
