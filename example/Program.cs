@@ -24,6 +24,7 @@ public static class Program
         SceneManager.LoadScene(0);
         Engine.Frame(FrameSeconds);
         Console.WriteLine(Lines);
+        Console.WriteLine(Screen());
         for (string line; (line = Console.ReadLine()) != null;)
         {
             if (!Play(line))
@@ -63,8 +64,6 @@ public static class Program
     private static string Screen()
     {
         var lines = new List<string> { $"sun {Scene.Sun.intensity:0.###}  fire {(Scene.Fire.enabled ? Scene.Fire.intensity : 0f):0.#}" };
-        if (Visible(Scene.TopPanel))
-            lines.Add($"bars: wood {Bar(0):0.000}  darkness {Bar(1):0.000}  villagers {Bar(2):0.000}");
 
         // The selected panel is the raised one: the one rising now, else the highest above rest size.
         float[] scales = Scene.JobPanels.Select(p => p.transform.localScale.x).ToArray();
@@ -72,26 +71,29 @@ public static class Program
         if (selected < 0)
             selected = Array.IndexOf(scales, scales.Max());
         lastScales = scales;
-        string[] names = { "wood", "sacrifices", "recruiters" };
-        IEnumerable<string> counts = names.Select((name, i) =>
-        {
-            string count = $"{name} {Scene.Part<Text>(Scene.JobPanels[i], "Count").text}";
-            return i == selected && scales[i] > 1f ? $"[{count}]" : count;
-        });
         if (Visible(Scene.TopPanel))
+        {
+            lines.Add($"bars: wood {Bar(0):0.000}  darkness {Bar(1):0.000}  villagers {Bar(2):0.000}");
+            string[] names = { "wood", "sacrifices", "recruiters" };
+            IEnumerable<string> counts = names.Select((name, i) =>
+            {
+                string count = $"{name} {Label(Scene.JobPanels[i], "Count")}";
+                return i == selected && scales[i] > 1f ? $"[{count}]" : count;
+            });
             lines.Add(string.Join("  ", counts) + $"  employed {Scene.Employment.text}");
+        }
 
         var panels = new List<string>();
         if (Visible(Scene.DayPanel))
             panels.Add("day: " + Scene.DayPanel.GetComponent<Image>().sprite?.name);
         if (Visible(Scene.ProphetPanel))
-            panels.Add("prophet: " + Scene.Part<Text>(Scene.ProphetPanel, "Text").text);
+            panels.Add("prophet: " + Label(Scene.ProphetPanel));
         if (Visible(Scene.DayTutorialPanel))
-            panels.Add("tutorial: " + Scene.Part<Text>(Scene.DayTutorialPanel, "Text").text);
+            panels.Add("tutorial: " + Label(Scene.DayTutorialPanel));
         if (Visible(Scene.SpaceTutorialPanel))
-            panels.Add("tutorial: " + Scene.Part<Text>(Scene.SpaceTutorialPanel, "Text").text);
+            panels.Add("tutorial: " + Label(Scene.SpaceTutorialPanel));
         if (Visible(Scene.EndingPanel))
-            panels.Add($"ending: {Scene.Part<Text>(Scene.EndingPanel, "Title").text} - {Scene.Part<Text>(Scene.EndingPanel, "Description").text}");
+            panels.Add($"ending: {Label(Scene.EndingPanel, "Title")} - {Label(Scene.EndingPanel, "Description")}");
         if (Visible(Scene.FadePanel))
             panels.Add($"black {Scene.FadePanel.GetComponent<CanvasGroup>()?.alpha ?? 1f:0.00}");
         if (panels.Count > 0)
@@ -106,6 +108,8 @@ public static class Program
         lines.Add("audio " + string.Join("  ", sources.Select((s, i) => $"{SourceNames[i]} {s.volume:0.00}")));
         return string.Join(Environment.NewLine, lines);
     }
+
+    private static string Label(GameObject panel, string child = "Text") => Scene.Part<Text>(panel, child).text;
 
     private static float Bar(int panel) => Scene.Part<Image>(Scene.JobPanels[panel], "Bar").fillAmount;
 
