@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
@@ -12,9 +13,11 @@ using UnityEngine.UI;
 public static class Program
 {
     private const float FrameSeconds = 1f / 60;
-    private const string Lines = "lines: left | right | up | down | space | enter | wait N";
+    private const string Lines = "lines: left | right | up | down | space | enter | wait N | click PANEL left|right | menu ITEM";
+    private static readonly string[] PanelNames = { "wood", "sacrifices", "recruiters" };
     private static readonly string[] SourceNames = { "ambient", "fire", "sfx", "songs", "drums", "whisper", "day music", "attack" };
     private static float[] lastScales = new float[3];
+    private static int lastSelected;
 
     public static void Main(string[] args)
     {
@@ -51,6 +54,20 @@ public static class Program
                 if (Scene.EndingPanel.GetComponent<CanvasGroup>() is { interactable: true })
                     Scene.Restart.onClick.Invoke();
                 break;
+            case "click" when words.Length == 3 && Array.IndexOf(PanelNames, words[1]) is >= 0 and int panel && words[2] is "left" or "right":
+                Scene.Part<Button>(Scene.JobPanels[panel], words[2] == "left" ? "LeftArrow" : "RightArrow").onClick.Invoke();
+                break;
+            case "menu":
+                string item = string.Join(' ', words.Skip(1));
+                var picked = Scene.Scripts.SelectMany(script => script.GetType()
+                        .GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        .Where(method => method.GetCustomAttribute<ContextMenu>()?.menuItem == item)
+                        .Select(method => (script, method)))
+                    .FirstOrDefault();
+                if (picked.method == null)
+                    return false;
+                picked.method.Invoke(picked.script, null);
+                break;
             case "wait" when words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds):
                 Engine.Run(seconds);
                 return true;
@@ -65,17 +82,18 @@ public static class Program
     {
         var lines = new List<string> { $"sun {Scene.Sun.intensity:0.###}  fire {(Scene.Fire.enabled ? Scene.Fire.intensity : 0f):0.#}" };
 
-        // The selected panel is the raised one: the one rising now, else the highest above rest size.
+        // The selected panel is the raised one: the one rising now, else the highest above rest size;
+        // the last mark stays while no panel moved, as after a line that runs no frame.
         float[] scales = Scene.JobPanels.Select(p => p.transform.localScale.x).ToArray();
-        int selected = Enumerable.Range(0, 3).FirstOrDefault(i => scales[i] > lastScales[i] + 1e-5f, -1);
+        int selected = scales.SequenceEqual(lastScales) ? lastSelected : Enumerable.Range(0, 3).FirstOrDefault(i => scales[i] > lastScales[i] + 1e-5f, -1);
         if (selected < 0)
             selected = Array.IndexOf(scales, scales.Max());
         lastScales = scales;
+        lastSelected = selected;
         if (Visible(Scene.TopPanel))
         {
             lines.Add($"bars: wood {Bar(0):0.000}  darkness {Bar(1):0.000}  villagers {Bar(2):0.000}");
-            string[] names = { "wood", "sacrifices", "recruiters" };
-            IEnumerable<string> counts = names.Select((name, i) =>
+            IEnumerable<string> counts = PanelNames.Select((name, i) =>
             {
                 string count = $"{name} {Label(Scene.JobPanels[i], "Count")}";
                 return i == selected && scales[i] > 1f ? $"[{count}]" : count;

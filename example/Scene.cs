@@ -41,10 +41,12 @@ public static class Scene
     public static Transform AttackVisual;
     /// <summary>Holds the sound manager and all its audio sources.</summary>
     public static GameObject Sound;
+    /// <summary>The game's scripts, in the order added.</summary>
+    public static List<MonoBehaviour> Scripts;
 
     public static void Build()
     {
-        var scripts = new List<MonoBehaviour>();
+        var scripts = Scripts = new List<MonoBehaviour>();
         T Script<T>(GameObject holder) where T : MonoBehaviour, new()
         {
             T script = holder.AddComponent<T>();
@@ -128,6 +130,12 @@ public static class Scene
         Set(tutorial, "dayTutorialText", Part<Text>(DayTutorialPanel, "Text"));
         Set(tutorial, "spaceTutorialPanel", SpaceTutorialPanel);
         Set(tutorial, "spaceTutorialText", Part<Text>(SpaceTutorialPanel, "Text"));
+        Set(tutorial, "dayMessages", new List<string>
+        {
+            "Влево и вправо - выбор работы",
+            "Вверх и вниз - жители на этой работе",
+            "Ночью жми ПРОБЕЛ, чтобы раздуть костёр",
+        });
 
         // The cycle starts after the day counter, which counts the opening night, and before the sound
         // manager, which sets its opening ambient level before its fade-in.

@@ -1,5 +1,5 @@
 // A stand-in for the game engine, not the engine: the inspector's attributes, which change nothing
-// here but SerializeField, which the serializer defaults read.
+// here but SerializeField, which the serializer defaults read, and ContextMenu, whose item the host picks.
 using System;
 
 namespace UnityEngine
@@ -36,6 +36,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ContextMenu : Attribute
     {
-        public ContextMenu(string itemName) { }
+        public ContextMenu(string itemName) => menuItem = itemName;
+
+        public string menuItem { get; }
     }
 }
