@@ -127,9 +127,9 @@ public static class Program
         return string.Join(Environment.NewLine, lines);
     }
 
-    private static string Label(GameObject panel, string child = "Text") => Scene.Part<Text>(panel, child).text;
+    public static string Label(GameObject panel, string child = "Text") => Scene.Part<Text>(panel, child).text;
 
-    private static float Bar(int panel) => Scene.Part<Image>(Scene.JobPanels[panel], "Bar").fillAmount;
+    public static float Bar(int panel) => Scene.Part<Image>(Scene.JobPanels[panel], "Bar").fillAmount;
 
-    private static bool Visible(GameObject panel) => panel.activeSelf && (panel.GetComponent<CanvasGroup>()?.alpha ?? 1f) > 0f;
+    public static bool Visible(GameObject panel) => panel.activeSelf && (panel.GetComponent<CanvasGroup>()?.alpha ?? 1f) > 0f;
 }

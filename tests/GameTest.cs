@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 // The stand-in engine is one static world, so the tests run one at a time.
@@ -59,11 +58,7 @@ public abstract class GameTest
         Run(5.1f);
     }
 
-    protected static string Count(int panel) => Scene.Part<Text>(Scene.JobPanels[panel], "Count").text;
-
-    protected static string PanelText(GameObject panel, string child = "Text") => Scene.Part<Text>(panel, child).text;
-
-    protected static bool Visible(GameObject panel) => panel.activeSelf && panel.GetComponent<CanvasGroup>().alpha > 0f;
+    protected static string Count(int panel) => Program.Label(Scene.JobPanels[panel], "Count");
 
     protected static float Focal() => Scene.Profile.TryGet(out DepthOfField blur) ? blur.focalLength.value : -1f;
 

@@ -106,7 +106,7 @@ public class JobTests : GameTest
         Assert.Equal(1.1f, Scene.JobPanels[1].transform.localScale.x, 3);
         Assert.Equal(1f, Scene.JobPanels[2].transform.localScale.x, 3);
 
-        Scene.Part<Button>(Scene.JobPanels[0], "LeftArrow").onClick.Invoke();
+        Play("click wood left");
         Assert.Equal("2", Count(0));
         Assert.Equal("4/5", Scene.Employment.text);
         Assert.Equal(new Color(0xB8 / 255f, 0x8A / 255f, 0x6B / 255f), Scene.Employment.color);
@@ -120,7 +120,7 @@ public class JobTests : GameTest
         Play("left", "up", "up"); // two recruiters: a villager every two seconds
         Run(4.1f);
         Assert.Equal(7, Find<GameManager>().GetCurrentVillagers());
-        Assert.Equal(7f / 60, Scene.Part<Image>(Scene.JobPanels[2], "Bar").fillAmount, 4);
+        Assert.Equal(7f / 60, Program.Bar(2), 4);
     }
 
     [Fact]
@@ -161,11 +161,11 @@ public class JobTests : GameTest
     public void Ending_FadesInItsPanel_HidesTheTopPanel_AndFreezesTime()
     {
         Load(Calm);
-        Find<EndingSystem>().TestVill0();
+        Play("menu Test Ending - Vill0");
         Assert.Equal(0f, Time.timeScale);
 
         Run(0.6f);
-        Assert.Equal("Заброшенная земля", PanelText(Scene.EndingPanel, "Title"));
+        Assert.Equal("Заброшенная земля", Program.Label(Scene.EndingPanel, "Title"));
         CanvasGroup panel = Scene.EndingPanel.GetComponent<CanvasGroup>();
         Assert.Equal(1f, panel.alpha);
         Assert.True(panel.interactable);
@@ -176,7 +176,7 @@ public class JobTests : GameTest
     public void Restart_FadesOut_AndReloadsAFreshScene()
     {
         Load();
-        Find<EndingSystem>().TestDark100();
+        Play("menu Test Ending - Dark100");
         Run(0.6f);
         GameManager old = Find<GameManager>();
 
@@ -197,11 +197,11 @@ public class JobTests : GameTest
         Run(6f);
         Assert.False(Scene.DayPanel.activeSelf);
         Run(2f); // the second night
-        Assert.True(Visible(Scene.DayPanel));
+        Assert.True(Program.Visible(Scene.DayPanel));
         Assert.Equal("Day 1", Scene.DayPanel.GetComponent<Image>().sprite.name);
 
         Run(6f); // the third night
-        Assert.Equal("Просветление", PanelText(Scene.EndingPanel, "Title"));
+        Assert.Equal("Просветление", Program.Label(Scene.EndingPanel, "Title"));
         Assert.Equal(0, Find<DayCounter>().GetRemainingDays());
     }
 
@@ -211,14 +211,14 @@ public class JobTests : GameTest
         Load(Calm, "ProphetSystem.morningMessages=Знамение");
         Find<DayNightCycle>().ForceDay();
         Run(1.2f);
-        Assert.True(Visible(Scene.ProphetPanel));
-        Assert.Equal("Знамение", PanelText(Scene.ProphetPanel));
+        Assert.True(Program.Visible(Scene.ProphetPanel));
+        Assert.Equal("Знамение", Program.Label(Scene.ProphetPanel));
         Run(4f);
         Assert.False(Scene.ProphetPanel.activeSelf);
 
         Find<ProphetSystem>().ShowTemporaryMessage("Слушай", 1f);
         Run(0.6f);
-        Assert.Equal("Слушай", PanelText(Scene.ProphetPanel));
+        Assert.Equal("Слушай", Program.Label(Scene.ProphetPanel));
         Assert.Equal(1f, Scene.ProphetPanel.GetComponent<CanvasGroup>().alpha);
         Run(1.5f);
         Assert.False(Scene.ProphetPanel.activeSelf);
@@ -229,18 +229,18 @@ public class JobTests : GameTest
     {
         Load("TutorialSystem.dayMessages=Собирай дрова|Береги огонь");
         Run(7.5f);
-        Assert.True(Visible(Scene.SpaceTutorialPanel));
-        Assert.Equal("Нажми ПРОБЕЛ", PanelText(Scene.SpaceTutorialPanel));
+        Assert.True(Program.Visible(Scene.SpaceTutorialPanel));
+        Assert.Equal("Нажми ПРОБЕЛ", Program.Label(Scene.SpaceTutorialPanel));
         Play("space");
         Run(0.3f);
         Assert.False(Scene.SpaceTutorialPanel.activeSelf);
 
         Find<DayNightCycle>().ForceDay();
         Run(6.5f);
-        Assert.Equal("Собирай дрова", PanelText(Scene.DayTutorialPanel));
-        Assert.True(Visible(Scene.DayTutorialPanel));
+        Assert.Equal("Собирай дрова", Program.Label(Scene.DayTutorialPanel));
+        Assert.True(Program.Visible(Scene.DayTutorialPanel));
         Run(3f);
-        Assert.Equal("Береги огонь", PanelText(Scene.DayTutorialPanel));
+        Assert.Equal("Береги огонь", Program.Label(Scene.DayTutorialPanel));
     }
 
     [Fact]

@@ -120,7 +120,7 @@ public class RuleTests : GameTest
         ending.CheckEndingImmediately();
         ending.TestWood0();
         Run(0.25f); // the panel fades in on unscaled time while time stands still
-        Assert.Equal("Вечная тьма", PanelText(Scene.EndingPanel, "Title"));
+        Assert.Equal("Вечная тьма", Program.Label(Scene.EndingPanel, "Title"));
         Assert.InRange(Scene.EndingPanel.GetComponent<CanvasGroup>().alpha, 0.4f, 0.6f);
         Assert.False(Scene.EndingPanel.GetComponent<CanvasGroup>().interactable);
     }
@@ -132,7 +132,7 @@ public class RuleTests : GameTest
         Find<Campfire>().currentFuel = 0f;
         Find<GameManager>().RemoveVillager(5);
         Run(0.6f);
-        Assert.Equal("Холодная смерть", PanelText(Scene.EndingPanel, "Title"));
+        Assert.Equal("Холодная смерть", Program.Label(Scene.EndingPanel, "Title"));
     }
 
     [Fact]
@@ -159,7 +159,7 @@ public class RuleTests : GameTest
     {
         Load();
         Run(7.5f);
-        Assert.True(Visible(Scene.SpaceTutorialPanel));
+        Assert.True(Program.Visible(Scene.SpaceTutorialPanel));
         if (how == "boost")
             Scene.Boost.action.Perform(1f);
         else if (how == "OnSpacePressed")
@@ -189,8 +189,8 @@ public class RuleTests : GameTest
         Load(Calm);
         Find<DayNightCycle>().ForceDay();
         Run(1.2f);
-        Assert.True(Visible(Scene.ProphetPanel));
-        Assert.EndsWith("...", PanelText(Scene.ProphetPanel));
+        Assert.True(Program.Visible(Scene.ProphetPanel));
+        Assert.EndsWith("...", Program.Label(Scene.ProphetPanel));
         Run(5f);
         Find<DayNightCycle>().ForceNight();
         Run(1.5f);
