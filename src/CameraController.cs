@@ -133,13 +133,16 @@ public class CameraController : MonoBehaviour
     }
 
     /// <summary>
-    /// Update is gated on isBlurring, so if depthOfField is missing this exits early and isBlurring
-    /// stays true, which stops every per-frame effect for good.
+    /// Update is gated on isBlurring, so if depthOfField is missing this clears isBlurring at once
+    /// and the per-frame effects run without the blur phase.
     /// </summary>
     private IEnumerator FadeOutBlur()
     {
         if (depthOfField == null)
+        {
+            isBlurring = false;
             yield break;
+        }
 
         isBlurring = true; // Начинаем с размытия
         

@@ -149,9 +149,9 @@ public class EndingSystem : MonoBehaviour
 
         while (elapsed < fadeInDuration)
         {
-            // Uses scaled time. Start runs while the scene is loaded with timeScale back at 1, so
-            // this fade advances.
-            elapsed += Time.deltaTime;
+            // Unscaled time, so the fade still ends when an ending sets timeScale to 0 before it
+            // is over.
+            elapsed += Time.unscaledDeltaTime;
             float t = elapsed / fadeInDuration;
 
             // Плавное появление с SmoothStep

@@ -100,14 +100,6 @@ public class GameManager : MonoBehaviour
         SelectPanel(0);
         
         SetupPanelButtons();
-        
-        // Подписка на событие сброса жертвоприношения
-        if (darknessSystem != null)
-        {
-            // Subscribed in Start but removed in OnDisable. Re-enabling the object does not
-            // subscribe again.
-            darknessSystem.OnSacrificeReset += ResetSacrificeUI;
-        }
     }
     
     void OnEnable()
@@ -116,6 +108,13 @@ public class GameManager : MonoBehaviour
         {
             navigateAction.action.performed += OnNavigate;
             navigateAction.action.Enable();
+        }
+        
+        // Подписка на событие сброса жертвоприношения
+        if (darknessSystem != null)
+        {
+            // Subscribed here and removed in OnDisable, so re-enabling the object subscribes again.
+            darknessSystem.OnSacrificeReset += ResetSacrificeUI;
         }
     }
     

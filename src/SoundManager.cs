@@ -326,7 +326,7 @@ public class SoundManager : MonoBehaviour
         {
             ambientSource.clip = dayAmbient;
             // This only sets a target. Update eases the ambient volume toward it, starting from
-            // the 0 set in SetupAudioSources.
+            // the 0 set in SetupAudioSources at Start, or from where a transition left it.
             targetAmbientVolume = dayAmbientVolume * ambientVolume * masterVolume;
             ambientSource.Play();
         }
@@ -461,13 +461,13 @@ public class SoundManager : MonoBehaviour
     private void OnDayStart()
     {
         isNight = false;
-        targetAmbientVolume = dayAmbientVolume * ambientVolume * masterVolume;
+        StartDayAmbient();
     }
 
     private void OnNightStart()
     {
         isNight = true;
-        targetAmbientVolume = nightAmbientVolume * ambientVolume * masterVolume;
+        StartNightAmbient();
         StartNightMusicSources();
     }
 

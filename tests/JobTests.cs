@@ -1,5 +1,7 @@
 using UnityEngine;
+using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -170,6 +172,8 @@ public class JobTests : GameTest
         Assert.Equal(1f, panel.alpha);
         Assert.True(panel.interactable);
         Assert.Equal(0f, Scene.TopPanel.GetComponent<CanvasGroup>().alpha);
+        Run(1f); // the scene's fade-in from black still ends while time is frozen
+        Assert.False(Scene.FadePanel.activeSelf);
     }
 
     [Fact]
@@ -258,6 +262,13 @@ public class JobTests : GameTest
         Play("space");
         Run(1f);
         Assert.InRange(vignette.intensity.value, 0.2f, 0.21f);
+
+        // A profile without a depth of field: no blur phase, the vignette follows the attack.
+        SceneManager.LoadScene(0);
+        Find<Volume>().profile = new VolumeProfile();
+        Vignette alone = Find<Volume>().profile.Add<Vignette>();
+        Run(9f);
+        Assert.True(alone.intensity.value > 0.5f);
     }
 
     [Fact]

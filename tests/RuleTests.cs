@@ -209,6 +209,7 @@ public class RuleTests : GameTest
         Assert.Contains(Source(2).oneShots, shot => shot.clip.name == "dayTransitionSound");
         Run(2.5f);
         Assert.InRange(Source(0).volume, 0.49f, 0.5f);
+        Assert.Equal("dayAmbient", Source(0).clip.name);
         Assert.InRange(Source(6).volume, 0.39f, 0.4f);
     }
 
