@@ -58,7 +58,7 @@ public class RecruitSystem : MonoBehaviour
     {
         isDay = false;
         timer = 0f;
-        Debug.Log("📢 Ночь - призыв暂停лен");
+        Debug.Log("📢 Ночь - призыв приостановлен");
     }
 
     private void Update()

@@ -106,7 +106,7 @@ public class SoundManager : MonoBehaviour
     private bool isNight;
     private bool isTransitioning;
 
-    #region Plавное появление при старте
+    #region Плавное появление при старте
     /// <summary>
     /// Stores the configured master level as the fade target, then starts from silence. Volumes
     /// computed after this point scale with the rising masterVolume.
