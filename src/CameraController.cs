@@ -127,9 +127,8 @@ public class CameraController : MonoBehaviour
         targetFOV = normalFOV;
         currentFOV = normalFOV;
         currentVignetteIntensity = 0f;
-        // Hardcoded to 0.2 rather than baseVignetteIntensity; UpdateVignette replaces the target
-        // each frame, so this only matters before the blur ends.
-        targetVignetteIntensity = 0.2f;
+        // UpdateVignette recomputes the target each frame before it eases toward it.
+        targetVignetteIntensity = baseVignetteIntensity;
     }
 
     /// <summary>
@@ -237,9 +236,8 @@ public class CameraController : MonoBehaviour
 
     private void UpdateFOV()
     {
-        // This local hides the field of the same name; the field is written below so
-        // BoostFOVEffect can return to the latest target.
-        float targetFOV = normalFOV;
+        // The field keeps the latest target, so BoostFOVEffect can return to it.
+        targetFOV = normalFOV;
         
         if (isAttackActive)
         {
@@ -248,8 +246,7 @@ public class CameraController : MonoBehaviour
             targetFOV = Mathf.Lerp(normalFOV, attackFOV, currentAttackCurveValue);
         }
         
-        this.targetFOV = targetFOV;
-        currentFOV = Mathf.Lerp(currentFOV, this.targetFOV, Time.deltaTime * fovTransitionSpeed);
+        currentFOV = Mathf.Lerp(currentFOV, targetFOV, Time.deltaTime * fovTransitionSpeed);
         // Update also writes fieldOfView each frame while BoostFOVEffect runs, so the two compete;
         // both write currentFOV, so the boost sets the start point of the next ease.
         mainCamera.fieldOfView = currentFOV;
@@ -309,7 +306,7 @@ public class CameraController : MonoBehaviour
     {
         isAttackActive = false;
         currentAttackProgress = 0f;
-        targetVignetteIntensity = 0.2f;
+        targetVignetteIntensity = baseVignetteIntensity;
         Debug.Log("🎥 Атака отражена, виньетка исчезает");
     }
 
@@ -317,7 +314,7 @@ public class CameraController : MonoBehaviour
     {
         isAttackActive = false;
         currentAttackProgress = 0f;
-        targetVignetteIntensity = 0.2f;
+        targetVignetteIntensity = baseVignetteIntensity;
         Debug.Log("🎥 Атака завершена");
     }
 }
